@@ -678,9 +678,9 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         {
           draganddropdata = DetermineDynamicWithDefaultProperty(screenItemView, true);
 
-          // Only Ok, or NeedOverwrite with overwrite set, binds the tag. The property sheet is
-          // then switched to its General category.
-          if ((DropResult.Ok == draganddropdata.canDrop) ||
+          // Only NeedToConfigure, or NeedOverwrite with overwrite set, binds the tag. The property
+          // sheet is then switched to its General category.
+          if ((DropResult.NeedToConfigure == draganddropdata.canDrop) ||
               ((DropResult.NeedOverwrite == draganddropdata.canDrop) && ((overwrite == true))))
           {
             PropertyTag propTag = draganddropdata.animationView as PropertyTag;
@@ -1759,7 +1759,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           // Walks the list from the end so that RemoveAt does not shift entries that have not been
           // visited yet; only entries in the Enabled state survive this pass.
           int j = dynObjectList.Count - 1;
-          for (int i = 0; i < j; i++)
+          for (int i = 0; i <= j; i++)
           {
             if ((dynObjectList[j - i] as DynamicObject).State != DynamicState.Enabled)
             {
@@ -1782,7 +1782,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         {
           // Each further object's list is built with the Disabled state so that configurable
           // animations can also pair up with the primary's.
-          dynamicsForSelectedObjects.Add(((IDynamicSnapIn)this).GetDynamicObjects(selectedObjectsWithoutPrimary[i], null, categoryType, DynamicState.Disabled));
+          dynamicsForSelectedObjects.Add(((IDynamicSnapIn)this).GetDynamicObjects(selectedObjectsWithoutPrimary[i], (object[])null, categoryType, DynamicState.Disabled));
         }
 
         ArrayList allAnimationViews;
@@ -2698,10 +2698,19 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
     public void DeleteDynamicObject(IHmiObject selectedObject, IAnimationView animationView)
     {
+      HmiDynamic hmiDynamic = (animationView as AnimationView)?.hmiDynamic;
+      if (null != hmiDynamic)
+      {
+        hmiDynamic.Delete();
+      }
     }
 
     public void DeleteDynamicObject(IHmiObject selectedObject, ArrayList animationViews)
     {
+      foreach (IAnimationView animationView in animationViews)
+      {
+        DeleteDynamicObject(selectedObject, animationView);
+      }
     }
 
     #endregion
