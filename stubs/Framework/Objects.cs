@@ -272,8 +272,8 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Base
     public static bool IsScreen(Type hmiType) => hmiType == typeof(HmiScreen);
     public static bool IsPopupScreen(Type hmiType) => hmiType == typeof(HmiPopupScreen);
     public static bool IsActiveXContainer(Type subType) => subType == typeof(GraphX.ActiveXContainer);
-    public static bool IsGraphXGroup(Type viewType) => viewType == typeof(GraphX.Group);
-    public static bool IsGraphXWebGroup(Type viewType) => viewType == typeof(GraphX.WebGroup);
+    public static bool IsGraphXGroup(Type viewType) => typeof(GraphX.Group).IsAssignableFrom(viewType);
+    public static bool IsGraphXWebGroup(Type viewType) => typeof(GraphX.WebGroup).IsAssignableFrom(viewType);
   }
 
   [AttributeUsage(AttributeTargets.Property)]
