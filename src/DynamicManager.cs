@@ -79,7 +79,10 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       return reusableDynamic;
     }
 
-    private IList Select(IHmiObjectMemberSelector selector) => new ArrayList(Objects.Where(selector.IsMember).ToList());
+    /// <summary>
+    /// The stored dynamics that the selector takes.
+    /// </summary>
+    public IList Select(IHmiObjectMemberSelector selector) => new ArrayList(Objects.Where(selector.IsMember).ToList());
 
     private static bool HasProperties(HmiDynamic hmiDynamic, ArrayList properties)
     {

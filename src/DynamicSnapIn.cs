@@ -1307,9 +1307,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
                 {
                   animDescID = ad.InternalID;
                 }
-                // The category is always recorded as NativeDynamic, whatever catType was
-                // requested.
-                arrayOfDynamicObjects.Add(new DynamicObject(av, userControlName, userControlType, CategoryType.NativeDynamic, animDescID));
+                arrayOfDynamicObjects.Add(new DynamicObject(av, userControlName, userControlType, ad.Category, animDescID));
               }
             }
           }
@@ -1451,7 +1449,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       if (null == selectedObject)
       {
         IHmiObjectMemberSelector selector = dynamicManager.GetSelectorForParentAndCategoryType(HmiObjectHandle.Empty, catType);
-        forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
+        forwardList = dynamicManager.Select(selector);
       }
       else
       {
@@ -1485,7 +1483,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       if (null == selectedObject)
       {
         IHmiObjectMemberSelector selector = dynamicManager.GetSelectorForParentAndCategoryType(HmiObjectHandle.Empty, tmpCatType);
-        forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
+        forwardList = dynamicManager.Select(selector);
       }
       else
       {
@@ -2463,7 +2461,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       // The view is first bound to the stored dynamic and then to the manager, parent and
       // property.
       av.Initialize(hmiDynamic, false);
-      av.Initialize(dynamicManager, selectedObject.Handle, t.FullName, properties);
+      av.Initialize(dynamicManager, (null != selectedObject) ? selectedObject.Handle : HmiObjectHandle.Empty, t.FullName, properties);
       return av;
     }
 

@@ -118,8 +118,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       get
       {
-        // Unlike IsSoftkey, this does not check the original object for null first.
-        if (originalObject.SubType.FullName == "Siemens.Welrator.Hmi.Utah.GraphX.Softkey")
+        if (null != originalObject && originalObject.SubType.FullName == "Siemens.Welrator.Hmi.Utah.GraphX.Softkey")
         {
           IPropertyTable pt = (IPropertyTable)originalObject.BaseHmiObject;
           if (pt is not null)

@@ -104,6 +104,7 @@ namespace Siemens.Welrator.Hmi.Utah.Tests
       ((PropertyTag)project.Dynamics.CreateNewDynamic(item, "PropertyTag", "Text")).TagValue = project.Create(typeof(HmiTag), "T").Handle;
 
       Assert.Equal(new[] { "EventScript", "EventScript", "PropertyTag" }, Project.Names(project.Dynamics.GetDynamicObjects(item)));
+      Assert.Equal(new[] { CategoryType.Event, CategoryType.Event, CategoryType.NativeDynamic }, project.Dynamics.GetDynamicObjects(item).Cast<IDynamicObject>().Select(d => d.Category).ToArray());
       Assert.Equal(new[] { "EventScript", "EventScript" }, Project.Names(project.Dynamics.GetDynamicObjects(item, CategoryType.Event)));
       Assert.Equal(new[] { "PropertyTag" }, Project.Names(project.Dynamics.GetDynamicObjects(item, CategoryType.NativeDynamic)));
       Assert.Equal(new[] { "EventScript" }, Project.Names(project.Dynamics.GetDynamicObjects(item, new ArrayList { "OnKeyUp" })));
@@ -164,6 +165,11 @@ namespace Siemens.Welrator.Hmi.Utah.Tests
       AnimationView inDatabase = (AnimationView)project.Dynamics.CreateNewDynamicInDataBase(item, "PropertyTag", "ProcessValue");
       Assert.Equal(new[] { "ProcessValue" }, inDatabase.hmiDynamic.ParentProperties);
       Assert.Equal(3, project.Dynamics.GetDynamicObjects(item).Count);
+
+      AnimationView withoutParent = (AnimationView)project.Dynamics.CreateNewDynamicInDataBase(null, "PropertyTag", "ProcessValue");
+      Assert.Equal(HmiObjectHandle.Empty, withoutParent.hmiDynamic.Parent);
+      Assert.Same(withoutParent.hmiDynamic, Project.View(project.Dynamics.GetDynamicObjects((IHmiObject)null, CategoryType.NativeDynamic)).hmiDynamic);
+      Assert.Same(withoutParent.hmiDynamic, Project.View(project.Dynamics.GetDynamicObjects(null, (IHmiObject)null, CategoryType.NativeDynamic, DynamicState.Enabled)).hmiDynamic);
 
       IDynamicObject changed = null;
       project.Host.DynamicChanged.DynamicChanged += (sender, e) => changed = e.DynamicObject;
