@@ -400,8 +400,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         // create a new dynamic
         if (0 == dynamicObjects.Count)
         {
-          //check on screenItem for OnKeyDown or OnClick?
-          Type itemType = hmiObject.SubType;
           // After creation the dynamic is re-read from the database, so the returned view is the
           // stored one.
           if (execute)
@@ -437,7 +435,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       if (hmiObject != null)
       {
         string defaultEventName = "OnClick";
-        string defaultProperty = "EventScript";
         IHmiDeviceProxy proxy = hmiObject.Proxy as IHmiDeviceProxy;
         if (proxy != null)
         {
@@ -526,8 +523,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         // create a new dynamic
         if (0 == dynamicObjects.Count)
         {
-          //check on screenItem for OnKeyDown or OnClick?
-          object itemType = hmiObject.SubType;
           if (execute)
           {
             ((IDynamicSnapIn)this).CreateNewDynamicInDataBase(hmiObject, "EventScript", defaultEventName);
@@ -561,7 +556,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       DragAndDropData draganddropdata = null;
 
-      // 1a. precondition
       HmiObjectHandle srcHandle = HmiObjectHandle.Empty;
       IHmiObject screenItemView = null;
 
@@ -587,9 +581,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       }
       IFormatterService formatter = Context.GetService(typeof(IFormatterService)) as IFormatterService;
       IProjectMerger pm = formatter.GetProjectMerger(Context, sourceAsIDataObject);
-      
-      HmiObjectHandle tmpHandle = srcHandle;
-      
+
       // The source must still resolve in this context, otherwise nothing is changed.
       if (null == srcHandle.GetHmiObject(Context))
       {
@@ -597,7 +589,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       }
 
 
-      if (HmiObjectHandle.Empty != tmpHandle)
+      if (HmiObjectHandle.Empty != srcHandle)
       {
 
         if (TypeResolver.IsScreen(srcHandle.HmiType) || TypeResolver.IsPopupScreen(srcHandle.HmiType))
@@ -625,7 +617,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           }
           IFunctionListEntry funclentr = eventscr.CreateFunctionListEntry();
 
-          if (TypeResolver.IsScreen(tmpHandle.HmiType))
+          if (TypeResolver.IsScreen(srcHandle.HmiType))
           {
             Guid systemFunctionGUID = new Guid("BEC8F1E5-2AB1-45F6-AD91-1D37C469EB91");
             funclentr.Function = eventscr.GetSystemScript(systemFunctionGUID);
@@ -642,13 +634,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
               }
 
               IParameterInstance screenParam = parameterCol[0] as IParameterInstance;
-              IHmiObject obj = tmpHandle.GetHmiObject(Context);
-              string str = obj.Name;
+              IHmiObject obj = srcHandle.GetHmiObject(Context);
               screenParam.HmiObjectValue = obj.Handle;
               (parameterCol[1] as IParameterInstance).NativeValue = 0;
             }
           }
-          else if (TypeResolver.IsPopupScreen(tmpHandle.HmiType))
+          else if (TypeResolver.IsPopupScreen(srcHandle.HmiType))
           {
             Guid systemFunctionGUID = new Guid("9E00F62E-94CF-4D5E-903C-0DC21B8239FD");
             funclentr.Function = eventscr.GetSystemScript(systemFunctionGUID);
@@ -660,7 +651,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
                 // incompatible functionlist
                 return false;
               }
-              (parameterCol[0] as IParameterInstance).HmiObjectValue = tmpHandle.GetHmiObject(Context).Handle;
+              (parameterCol[0] as IParameterInstance).HmiObjectValue = srcHandle.GetHmiObject(Context).Handle;
               (parameterCol[1] as IParameterInstance).NativeValue = 0;
               (parameterCol[2] as IParameterInstance).NativeValue = 0;
               (parameterCol[3] as IParameterInstance).NativeValue = -1;
@@ -684,7 +675,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
               ((DropResult.NeedOverwrite == draganddropdata.canDrop) && ((overwrite == true))))
           {
             PropertyTag propTag = draganddropdata.animationView as PropertyTag;
-            propTag.TagValue = tmpHandle;
+            propTag.TagValue = srcHandle;
             dynamicChangedService.FireDynamicChanged(draganddropdata.dynamicObject);
             dynamicChangedService.FireDynamicEventRequestToChangePropertySheetCategory(screenItemView.Handle, "General");
             return true;
@@ -732,8 +723,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       {
         if (v.SnapIn != null)
         {
-          string str = v.SnapIn.GetType().FullName;
-          lastSnapInSelected = str;
+          lastSnapInSelected = v.SnapIn.GetType().FullName;
         }
       }
     }
@@ -771,8 +761,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           IManagerHost mgrHost = selectedObject.Context.GetService(typeof(IManagerHost)) as IManagerHost;
           if (null != mgrHost)
           {
-            DynamicManager dynamicManager = mgrHost[TypeResolver.Dynamic] as DynamicManager;
-            this.dynamicManager = dynamicManager;
+            this.dynamicManager = mgrHost[TypeResolver.Dynamic] as DynamicManager;
           }
           else
             return null;
@@ -812,7 +801,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       if (null != animationRepertory)
       {
-        int DescriptionsCount = animationRepertory.AnimationDescriptions.Count;
         return;
       }
       IConfiguration conf = Context.GetService(typeof(IConfiguration)) as IConfiguration;
@@ -2344,16 +2332,13 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     /// </summary>
     IDynamicObject IDynamicSnapIn.CreateNewDynamic(object selectedObject, string dynamicName, string propertyName)
     {
-      string userControlName = "";
-      userControlName = propertyName;
-
       if (this.GetHmiObjectFromObject(selectedObject) == null)
       {
         return null;
       }
 
       AnimationView av = (AnimationView)((IDynamicSnapIn)this).CreateNewDynamic(this.GetHmiObjectFromObject(selectedObject), dynamicName, propertyName);
-      av.DynamicName = userControlName;
+      av.DynamicName = propertyName;
 
       System.Collections.ArrayList l = this.AnimationRepertory.AnimationDescriptions;
       AnimationDescription animDesc = null;
@@ -2480,10 +2465,9 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         IHmiObject ho = forwardList[i] as IHmiObject;
 
         HmiDynamic hmiDynamic = null;
-        IHmiObject hmiObj = ho;
-        if (hmiObj != null)
+        if (ho != null)
         {
-          hmiDynamic = hmiObj.BaseHmiObject as HmiDynamic;
+          hmiDynamic = ho.BaseHmiObject as HmiDynamic;
         }
         if (null != hmiDynamic)
         {
@@ -2557,12 +2541,11 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       }
       for (int i = 0; i < number; i++)
       {
-        IHmiObject ho2 = forwardList[i] as IHmiObject;
+        IHmiObject ho = forwardList[i] as IHmiObject;
         HmiDynamic pod = null;
-        IHmiObject hoPod = ho2;
-        if (hoPod != null)
+        if (ho != null)
         {
-          pod = hoPod.BaseHmiObject as HmiDynamic;
+          pod = ho.BaseHmiObject as HmiDynamic;
         }
         if (null != pod)
         {
@@ -2598,7 +2581,6 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     bool IDynamicSnapIn.AssignFunctionKeyToButton(IComponent functionKey, IHmiObject button)
     {
       // delete all functions in functionKey for OnKeyDown and OnKeyUp and "install" a new one, referencing the button
-      DynamicSnapIn dynSnapIn = this;
       string downStr = "OnKeyDown";
       string upStr = "OnKeyUp";
       Guid callButtonKeyDownFunction = new Guid("EE5B8808-8ED1-4E16-885B-61BD1A07F157");
@@ -2618,8 +2600,8 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       // Both event dynamics are removed before anything new is created, so a key never ends up
       // with two EventScript dynamics for the same event.
-      dynSnapIn.DeleteEvent(FK.Handle, downStr);
-      dynSnapIn.DeleteEvent(FK.Handle, upStr);
+      this.DeleteEvent(FK.Handle, downStr);
+      this.DeleteEvent(FK.Handle, upStr);
       // A null button only clears the assignment. The trigger-table event tells listeners that the
       // key lost its actions.
       if (null == button)
@@ -2627,8 +2609,8 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         iDynamicChangedService.FireDynamicEventListChanged((int)DynamicEvent.TriggerTablechanged, FK.Handle);
         return true;
       }
-      dynSnapIn.CreateDynamicWithFunctionList(FK.Handle, button.Handle, downStr, callButtonKeyDownFunction);
-      dynSnapIn.CreateDynamicWithFunctionList(FK.Handle, button.Handle, upStr, callButtonKeyUpFunction);
+      this.CreateDynamicWithFunctionList(FK.Handle, button.Handle, downStr, callButtonKeyDownFunction);
+      this.CreateDynamicWithFunctionList(FK.Handle, button.Handle, upStr, callButtonKeyUpFunction);
       return true;
     }
 
