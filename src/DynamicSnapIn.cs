@@ -672,7 +672,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           // Only NeedToConfigure, or NeedOverwrite with overwrite set, binds the tag. The property
           // sheet is then switched to its General category.
           if ((DropResult.NeedToConfigure == draganddropdata.canDrop) ||
-              ((DropResult.NeedOverwrite == draganddropdata.canDrop) && ((overwrite == true))))
+              ((DropResult.NeedOverwrite == draganddropdata.canDrop) && overwrite))
           {
             PropertyTag propTag = draganddropdata.animationView as PropertyTag;
             propTag.TagValue = srcHandle;
@@ -1076,7 +1076,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             {
               if (child?.HmiScreenItem?.Proxy != null)
               {
-                if (child?.HmiScreenItem?.Proxy != null && GetDynamicAvailabilityState(child, actualSnapInSelected, dataDescriptionName, activeXContainer) == DynamicAvailabilityState.Disable)
+                if (GetDynamicAvailabilityState(child, actualSnapInSelected, dataDescriptionName, activeXContainer) == DynamicAvailabilityState.Disable)
                 {
                   return DynamicAvailabilityState.Disable;
                 }
@@ -1382,12 +1382,10 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
     private Type DetermineTypeFromAnimationName(string animationName)
     {
-      // The delimiter set holds just '.'.
-      char[] delimiter = "." [0].ToString().ToCharArray();
       // A bare name gets the dynamics namespace, e.g. "PropertyTag" becomes
       // ".Dynamics.PropertyTag" and, in the next step,
       // "Siemens.Welrator.Hmi.Utah.Dynamics.PropertyTag".
-      if (-1 == animationName.IndexOfAny(delimiter))
+      if (-1 == animationName.IndexOf('.'))
       {
         animationName = ".Dynamics." + animationName;
       }
@@ -1505,7 +1503,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         return new ArrayList();
       }
 
-      forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentAndProperties(selectedObject.BaseHmiObject, properties);
+      forwardList = dynamicManager.GetHmiObjectsForParentAndProperties(selectedObject.BaseHmiObject, properties);
 
       return GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
     }
@@ -1630,7 +1628,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       if (deviceTypeService != null)
       {
         object deviceTypeProxySample = deviceTypeService.GetDeviceTypeProxy(this.DetermineSelectedObject());
-        if ((object)deviceTypeProxySample != null)
+        if (deviceTypeProxySample != null)
         {
           this.AdjustAnimationRepertoryForActualDevice(deviceTypeProxySample.GetType());
         }
@@ -1897,7 +1895,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         {
           return new ArrayList();
         }
-        IList forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(selectedObject, objectClass.FullName, properties);
+        IList forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObject, objectClass.FullName, properties);
         ArrayList obj_var = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
 
         if (0 == obj_var.Count)
@@ -2162,12 +2160,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             {
               removingProperties = new ArrayList();
               removingProperties.Add(hotkey.EventNameOfComplementaryObject);
-              forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(selectedObjectFromParent, t.FullName, removingProperties);
+              forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObjectFromParent, t.FullName, removingProperties);
             }
             else if (hotkey.UseEmptyGrid)
             {
               IHmiDynamic booldyn = (IHmiDynamic)dynamicManager.GetReusableDynamic();
-              forwardList = new System.Collections.ArrayList(1);
+              forwardList = new ArrayList(1);
               forwardList.Add(booldyn);
             }
           }
@@ -2181,7 +2179,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             }
             else
             {
-              forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(selectedObject, t.FullName, properties);
+              forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObject, t.FullName, properties);
             }
           }
           // When the key must be disabled, the placeholder is shown and editing of a redirected
@@ -2203,7 +2201,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       // Falls back to the object's own dynamics when the pairing produced none.
       if ((null != dynamicObjectArray) && (0 == dynamicObjectArray.Count))
       {
-        forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(selectedObject, t.FullName, properties);
+        forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObject, t.FullName, properties);
         dynamicObjectArray = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
       }
       if (0 != selObjects.Count)
@@ -2230,7 +2228,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             {
               return new ArrayList();
             }
-            forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(tempHmiObject, t.FullName, properties);
+            forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(tempHmiObject, t.FullName, properties);
             dynamicObjectArray = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
             DynamicObject tempDyn2Object;
             if (0 == dynamicObjectArray.Count)
@@ -2340,7 +2338,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       AnimationView av = (AnimationView)((IDynamicSnapIn)this).CreateNewDynamic(this.GetHmiObjectFromObject(selectedObject), dynamicName, propertyName);
       av.DynamicName = propertyName;
 
-      System.Collections.ArrayList l = this.AnimationRepertory.AnimationDescriptions;
+      ArrayList l = this.AnimationRepertory.AnimationDescriptions;
       AnimationDescription animDesc = null;
       bool gotIt = false;
       foreach (AnimationDescription animDescLoc in l)
@@ -2454,7 +2452,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       ArrayList properties = new ArrayList(1);
       properties.Add(property);
-      IList forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(hmiObjectHandle.GetHmiObject(Context), "Siemens.Welrator.Hmi.Utah.Dynamics.EventScript", properties);
+      IList forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(hmiObjectHandle.GetHmiObject(Context), "Siemens.Welrator.Hmi.Utah.Dynamics.EventScript", properties);
       int number = 0;
       if (null != forwardList)
       {
@@ -2533,7 +2531,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       ArrayList properties = new ArrayList(1);
       properties.Add(property);
-      IList forwardList = ((IDynamicManager)dynamicManager).GetHmiObjectsForParentTypeAndProperties(hmiObjectHandle.GetHmiObject(Context), "Siemens.Welrator.Hmi.Utah.Dynamics.EventScript", properties);
+      IList forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(hmiObjectHandle.GetHmiObject(Context), "Siemens.Welrator.Hmi.Utah.Dynamics.EventScript", properties);
       int number = 0;
       if (null != forwardList)
       {
