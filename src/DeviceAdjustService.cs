@@ -79,12 +79,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
                                 // not in the declared list. A group that does not contain the name
                                 // keeps an empty key, and Remove then does nothing.
                                 ArrayList animationList = pair.Value as ArrayList;
-                                string animationName = string.Empty;
+                                string groupName = string.Empty;
                                 if (animationList.Contains(animationDescription.FullAnimationName))
                                 {
-                                    animationName = pair.Key.ToString();
+                                    groupName = pair.Key.ToString();
                                 }
-                                if (associatedAnimationGroup == null || !associatedAnimationGroup.Contains(animationName))
+                                if (associatedAnimationGroup == null || !associatedAnimationGroup.Contains(groupName))
                                     animationList.Remove(animationDescription.FullAnimationName);
                             }
                         }

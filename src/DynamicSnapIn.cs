@@ -36,7 +36,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     protected IDynamicChangedService iDynamicChangedService;
     protected Hashtable objectTypeDependentAnimationInfoHt = new Hashtable();
     private const string prefixText = "Dynamics.";
-    private bool IsCleanedUp = false;
+    private bool isCleanedUp = false;
 
     /// <summary>
     /// Result of availability checks: Unknown when the animation ID or the properties cannot be
@@ -65,12 +65,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       public DropResult canDrop = DropResult.NotOk;
     }
 
-    private class AnimationStuff
+    private class AnimationInfo
     {
       public string[] supportedSnapIns;
       public bool availableForGroup;
 
-      public AnimationStuff(string[] supportedSnapIns, bool availableForGroup)
+      public AnimationInfo(string[] supportedSnapIns, bool availableForGroup)
       {
         this.supportedSnapIns = supportedSnapIns;
         this.availableForGroup = availableForGroup;
@@ -105,7 +105,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     public void Cleanup()
     {
       // let's make sure that this can run more than once
-      if (this.IsCleanedUp)
+      if (this.isCleanedUp)
       {
         return;
       }
@@ -128,7 +128,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       dynamicChangedService = null;
       iDynamicChangedService = null;
       dynamicSortingList = null;
-      this.IsCleanedUp = true;
+      this.isCleanedUp = true;
     }
     #endregion
 
@@ -608,22 +608,22 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
               (draganddropdata.animationView as EventScript).DeleteAllFunctionListEntries();
             }
           }
-          EventScript eventscr = draganddropdata.animationView as EventScript;
+          EventScript eventScript = draganddropdata.animationView as EventScript;
 
           // Editing is only ever switched on here, never off again.
-          if (!eventscr.DynamicModifyingEnabled)
+          if (!eventScript.DynamicModifyingEnabled)
           {
-            eventscr.DynamicModifyingEnabled = modifyInViewAllowed;
+            eventScript.DynamicModifyingEnabled = modifyInViewAllowed;
           }
-          IFunctionListEntry funclentr = eventscr.CreateFunctionListEntry();
+          IFunctionListEntry functionListEntry = eventScript.CreateFunctionListEntry();
 
           if (TypeResolver.IsScreen(srcHandle.HmiType))
           {
             Guid systemFunctionGUID = new Guid("BEC8F1E5-2AB1-45F6-AD91-1D37C469EB91");
-            funclentr.Function = eventscr.GetSystemScript(systemFunctionGUID);
+            functionListEntry.Function = eventScript.GetSystemScript(systemFunctionGUID);
             // The new entry is placed at position 0.
-            funclentr.Position = 0;
-            using (IHmiObjectCollection parameterCol = funclentr.ParameterInstances)
+            functionListEntry.Position = 0;
+            using (IHmiObjectCollection parameterCol = functionListEntry.ParameterInstances)
             {
               // The system function must expose exactly this parameter layout; any other count
               // leaves the new entry unconfigured and reports failure.
@@ -642,9 +642,9 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           else if (TypeResolver.IsPopupScreen(srcHandle.HmiType))
           {
             Guid systemFunctionGUID = new Guid("9E00F62E-94CF-4D5E-903C-0DC21B8239FD");
-            funclentr.Function = eventscr.GetSystemScript(systemFunctionGUID);
-            funclentr.Position = 0;
-            using (IHmiObjectCollection parameterCol = funclentr.ParameterInstances)
+            functionListEntry.Function = eventScript.GetSystemScript(systemFunctionGUID);
+            functionListEntry.Position = 0;
+            using (IHmiObjectCollection parameterCol = functionListEntry.ParameterInstances)
             {
               if (parameterCol.Count != 7)
               {
@@ -661,7 +661,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             }
           }
           // Configuration is closed before listeners are told about the changed function list.
-          eventscr.SetDynamicConfigurationTerminated();
+          eventScript.SetDynamicConfigurationTerminated();
           iDynamicChangedService.FireDynamicEventListChanged((int)DynamicEvent.FunctionListChanged, screenItemView.Handle);
           return true;
         }
@@ -1158,24 +1158,24 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
                       {
                         return DynamicAvailabilityState.Unknown;
                       }
-                      PropertyDescriptorCollection browsablepropDes = TypeDescriptor.GetProperties(selectedViewObject, new Attribute[] 
+                      PropertyDescriptorCollection browsableProperties = TypeDescriptor.GetProperties(selectedViewObject, new Attribute[] 
                       { 
                         new AnimationBrowsableAttribute(true)
                       });
-                      PropertyDescriptorCollection nonBrowsablepropDes = TypeDescriptor.GetProperties(selectedViewObject, new Attribute[] 
+                      PropertyDescriptorCollection nonBrowsableProperties = TypeDescriptor.GetProperties(selectedViewObject, new Attribute[] 
                       { 
                         new AnimationBrowsableAttribute(false)
                       });
                       PropertyDescriptor thePropDes = propDes[ad.EssentialProperties[j]];
                       PropertyDescriptor browsablePropDes = null;
                       PropertyDescriptor nonBrowsablePropDes = null;
-                      if (browsablepropDes != null && browsablepropDes.Count > 0)
+                      if (browsableProperties != null && browsableProperties.Count > 0)
                       {
-                        browsablePropDes = browsablepropDes[ad.EssentialProperties[j]];
+                        browsablePropDes = browsableProperties[ad.EssentialProperties[j]];
                       }
-                      if (nonBrowsablepropDes != null && nonBrowsablepropDes.Count > 0)
+                      if (nonBrowsableProperties != null && nonBrowsableProperties.Count > 0)
                       {
-                        nonBrowsablePropDes = nonBrowsablepropDes[ad.EssentialProperties[j]];
+                        nonBrowsablePropDes = nonBrowsableProperties[ad.EssentialProperties[j]];
                       }
                       // An explicit AnimationBrowsable(false) disables the animation. A property
                       // that is neither marked browsable nor present at all disables it as well. A
@@ -1209,12 +1209,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       return DynamicAvailabilityState.Unknown;
     }
 
-    private ArrayList GenerateDynamicObjectArray1(IList forwardList, bool invokeAnimationViewConstructor, CategoryType catType)
+    private ArrayList GenerateDynamicObjectArray(IList forwardList, bool invokeAnimationViewConstructor, CategoryType catType)
     {
-      return GenerateDynamicObjectArray2(forwardList, invokeAnimationViewConstructor, catType, null);
+      return GenerateDynamicObjectArray(forwardList, invokeAnimationViewConstructor, catType, null);
     }
 
-    private ArrayList GenerateDynamicObjectArray2(IList forwardList, bool invokeAnimationViewConstructor, CategoryType catType, object viewObject)
+    private ArrayList GenerateDynamicObjectArray(IList forwardList, bool invokeAnimationViewConstructor, CategoryType catType, object viewObject)
     {
       string userControlName = "";
       Type userControlType = null;
@@ -1373,7 +1373,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           IHmiObjectMemberSelector selector = dynamicManager.GetSelectorForParentTypeAndProperties(selectedObject.Handle, dynamicName, properties);
           IList forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
 
-          returnValue = GenerateDynamicObjectArray1(forwardList, false, catType);
+          returnValue = GenerateDynamicObjectArray(forwardList, false, catType);
         }
       }
 
@@ -1443,7 +1443,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
       }
 
-      return GenerateDynamicObjectArray1(forwardList, true, catType);
+      return GenerateDynamicObjectArray(forwardList, true, catType);
     }
 
     ArrayList IDynamicSnapIn.GetDynamicObjects(object selectObject, IHmiObject selectedObject, CategoryType catType, DynamicState dynamicState)
@@ -1477,7 +1477,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
       }
 
-      ArrayList dynObjectList = GenerateDynamicObjectArray1(forwardList, true, tmpCatType);
+      ArrayList dynObjectList = GenerateDynamicObjectArray(forwardList, true, tmpCatType);
 
       // Disabled also appends every animation that could still be configured on this object.
       if (dynamicState == DynamicState.Disabled)
@@ -1505,7 +1505,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       forwardList = dynamicManager.GetHmiObjectsForParentAndProperties(selectedObject.BaseHmiObject, properties);
 
-      return GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
+      return GenerateDynamicObjectArray(forwardList, true, CategoryType.NativeDynamic);
     }
 
     ArrayList IDynamicSnapIn.GetDynamicObjects(object selectedObject, string dynamicType, ArrayList properties)
@@ -1606,14 +1606,14 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       if (this.lastDeviceTypeString != newDeviceTypeAsString)
       {
-        IDeviceProxyService DPS = this.Context.GetService(typeof(IDeviceProxyService)) as IDeviceProxyService;
-        if(null == DPS)
+        IDeviceProxyService deviceProxyService = this.Context.GetService(typeof(IDeviceProxyService)) as IDeviceProxyService;
+        if(null == deviceProxyService)
         {
           return;
         }
         // This is a device type change, we have to adjust our animation repertoire.
-        DeviceAdjustService dAdjustService = new DeviceAdjustService();
-        this.AnimationRepertory = dAdjustService.AdjustAnimationRepertoryList(this.AnimationRepertory, deviceType, DPS);
+        DeviceAdjustService deviceAdjustService = new DeviceAdjustService();
+        this.AnimationRepertory = deviceAdjustService.AdjustAnimationRepertoryList(this.AnimationRepertory, deviceType, deviceProxyService);
         this.lastDeviceTypeString = newDeviceTypeAsString;
       }
     }
@@ -1716,7 +1716,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       IHmiObjectMemberSelector selector = dynamicManager.GetSelectorForParentAndCategoryType(selectedObject.Handle, categoryType);
       IList forwardList = selectedObject.ForwardReferences.GetReferencingObjects(TypeResolver.Dynamic.FullName, selector, true);
-      dynObjectList = GenerateDynamicObjectArray2(forwardList, true, categoryType, primarySelectedObject);
+      dynObjectList = GenerateDynamicObjectArray(forwardList, true, categoryType, primarySelectedObject);
 
       // A real multi-selection always lists configured and configurable dynamics, whatever state
       // the caller asked for.
@@ -1887,7 +1887,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     {
       DynamicObject dob = null;
       IHmiObject selectedObject = null;
-      ArrayList FLSO = new ArrayList(selectedObjectsWithoutPrimary.Count);
+      ArrayList dynamicObjectDataList = new ArrayList(selectedObjectsWithoutPrimary.Count);
       for (int i = 0; i < selectedObjectsWithoutPrimary.Count; i++)
       {
         selectedObject = this.GetHmiObjectFromObject(selectedObjectsWithoutPrimary[i]);
@@ -1896,45 +1896,45 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           return new ArrayList();
         }
         IList forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObject, objectClass.FullName, properties);
-        ArrayList obj_var = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
+        ArrayList dynamicObjects = GenerateDynamicObjectArray(forwardList, true, CategoryType.NativeDynamic);
 
-        if (0 == obj_var.Count)
+        if (0 == dynamicObjects.Count)
         {
-          FLSO.Add(new DynamicObjectData(selectedObject, null));
+          dynamicObjectDataList.Add(new DynamicObjectData(selectedObject, null));
         }
         else
         {
-          DynamicObject dynamicObject = obj_var[0] as DynamicObject;
-          FLSO.Add(new DynamicObjectData(selectedObject, dynamicObject));	// only the first element is taken, but at the moment there should be only one dynamicObject per type and dynamic exists
+          DynamicObject dynamicObject = dynamicObjects[0] as DynamicObject;
+          dynamicObjectDataList.Add(new DynamicObjectData(selectedObject, dynamicObject));	// only the first element is taken, but at the moment there should be only one dynamicObject per type and dynamic exists
         }
       }
       // Becomes true as soon as any other selected object has no EventScript dynamic or no
       // function list. From then on, the first real list found must compare equal to an empty
       // list.
       bool funcNull = false;
-      IFunctionList funclO = null;
+      IFunctionList commonFunctionList = null;
       for (int i = 0; i < selectedObjectsWithoutPrimary.Count; i++)
       {
-        DynamicObjectData obj = FLSO[i] as DynamicObjectData;
-        IFunctionList v_func = null;
+        DynamicObjectData obj = dynamicObjectDataList[i] as DynamicObjectData;
+        IFunctionList functionList = null;
         if (null != obj.dynamicObject)
         {
           HmiObjectHandle hmiFuncList = obj.dynamicObject.AnimationViewElement.FunctionList;
-          v_func = hmiFuncList.GetHmiObject(Context) as IFunctionList;
+          functionList = hmiFuncList.GetHmiObject(Context) as IFunctionList;
         }
         // A missing dynamic or function list counts as "empty". An empty list can only be combined
         // with lists that also compare equal to empty.
-        if ((null == obj.dynamicObject) || (null == v_func))
+        if ((null == obj.dynamicObject) || (null == functionList))
         {
           // only one existing functionlist with empty entries, so ok (=all the others have to be create new or have to have the same functionlist
           funcNull = true;
         }
-        else if (null == funclO)
+        else if (null == commonFunctionList)
         {
-          funclO = v_func;
+          commonFunctionList = functionList;
           if (funcNull)
           {
-            if (false == funclO.CompareFunctionList(null))
+            if (false == commonFunctionList.CompareFunctionList(null))
             {
               // not all empty
               return new ArrayList();
@@ -1945,7 +1945,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         {
           // Every further function list must match the first one found, otherwise the
           // multi-selection offers no common event dynamic.
-          if (false == funclO.CompareFunctionList(v_func))
+          if (false == commonFunctionList.CompareFunctionList(functionList))
           {
             // not all empty
             return new ArrayList();
@@ -1959,7 +1959,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       {
         if (false == funcNull)
         {
-          if (false == funclO.CompareFunctionList(null))
+          if (false == commonFunctionList.CompareFunctionList(null))
           {
             // not all empty
             return new ArrayList();
@@ -1968,10 +1968,10 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       }
       else
       {
-        // The primary's function list must equal the common list (funclO, which may be null when
-        // all the others are empty).
+        // The primary's function list must equal the common list (commonFunctionList, which may be
+        // null when all the others are empty).
         dob = dynamicObjectArrayPrimary[0] as DynamicObject;
-        if (false == (dob.AnimationViewElement.FunctionList.GetHmiObject(this.Context) as IFunctionList).CompareFunctionList(funclO))
+        if (false == (dob.AnimationViewElement.FunctionList.GetHmiObject(this.Context) as IFunctionList).CompareFunctionList(commonFunctionList))
         {
           return new ArrayList();
         }
@@ -1988,7 +1988,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
         dob = dynamicObjectArrayPrimary[0] as DynamicObject;
         for (int i = 0; i < selectedObjectsWithoutPrimary.Count; i++)
         {
-          DynamicObjectData ddo = FLSO[i] as DynamicObjectData;
+          DynamicObjectData ddo = dynamicObjectDataList[i] as DynamicObjectData;
           AnimationView av = null;
           if (null == ddo.dynamicObject)
           {
@@ -2000,9 +2000,9 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           }
           dob.AddAnimationViewElement(av);
         }
-        FLSO.Clear();
-        FLSO.Add(dob);
-        return FLSO;
+        dynamicObjectDataList.Clear();
+        dynamicObjectDataList.Add(dob);
+        return dynamicObjectDataList;
       }
       // The result is always a single DynamicObject, the primary's, carrying one added animation
       // view element per further selected object, in selection order.
@@ -2017,20 +2017,20 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       for (int i = 0; i < selectedObjectsWithoutPrimary.Count; i++)
       {
-        DynamicObjectData ddo = FLSO[i] as DynamicObjectData;
+        DynamicObjectData ddo = dynamicObjectDataList[i] as DynamicObjectData;
         if (null == ddo.dynamicObject)
         {
-          AnimationView std_var = ((IDynamicSnapIn)this).CreateNewDynamic(ddo.hmiObject, dynamicType, properties[0] as string) as AnimationView;
-          dob.AddAnimationViewElement(std_var);
+          AnimationView av = ((IDynamicSnapIn)this).CreateNewDynamic(ddo.hmiObject, dynamicType, properties[0] as string) as AnimationView;
+          dob.AddAnimationViewElement(av);
         }
         else
         {
           dob.AddAnimationViewElement(ddo.dynamicObject.CompleteAnimationView);
         }
       }
-      FLSO.Clear();
-      FLSO.Add(dob);
-      return FLSO;
+      dynamicObjectDataList.Clear();
+      dynamicObjectDataList.Add(dob);
+      return dynamicObjectDataList;
     }
 
     /// <summary>
@@ -2056,7 +2056,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       ArrayList selObjects = new ArrayList();
 
-      bool taggg = false;
+      bool isPropertyTag = false;
       IHmiObject obj = null;
 
       if (primarySelectedObject is IComponent)
@@ -2097,7 +2097,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       }
       if ("Siemens.Welrator.Hmi.Utah.Dynamics.PropertyTag" == t.FullName)
       {
-        taggg = true;
+        isPropertyTag = true;
       }
       // For tag dynamics in a multi-selection, every selected component must expose the requested
       // property marked as Dynamic, otherwise nothing is offered.
@@ -2164,18 +2164,18 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
             }
             else if (hotkey.UseEmptyGrid)
             {
-              IHmiDynamic booldyn = (IHmiDynamic)dynamicManager.GetReusableDynamic();
+              IHmiDynamic reusableDynamic = (IHmiDynamic)dynamicManager.GetReusableDynamic();
               forwardList = new ArrayList(1);
-              forwardList.Add(booldyn);
+              forwardList.Add(reusableDynamic);
             }
           }
           else
           {
             if (hotkey.MustBeDisabled)
             {
-              IHmiDynamic booldyn = (IHmiDynamic)dynamicManager.GetReusableDynamic();
+              IHmiDynamic reusableDynamic = (IHmiDynamic)dynamicManager.GetReusableDynamic();
               forwardList = new ArrayList(1);
-              forwardList.Add(booldyn);
+              forwardList.Add(reusableDynamic);
             }
             else
             {
@@ -2187,7 +2187,7 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           useNormalEnvironment = !hotkey.MustBeDisabled;
           if (0 == dynamicObjectArray.Count)
           {
-            dynamicObjectArray = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
+            dynamicObjectArray = GenerateDynamicObjectArray(forwardList, true, CategoryType.NativeDynamic);
           }
           if (null != selectedObjectFromParent)
           {
@@ -2202,47 +2202,47 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       if ((null != dynamicObjectArray) && (0 == dynamicObjectArray.Count))
       {
         forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(selectedObject, t.FullName, properties);
-        dynamicObjectArray = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
+        dynamicObjectArray = GenerateDynamicObjectArray(forwardList, true, CategoryType.NativeDynamic);
       }
       if (0 != selObjects.Count)
       {
-        IHmiObject tempHmiObject = null;
-        DynamicObject tempDynObject = null;
+        IHmiObject otherHmiObject = null;
+        DynamicObject primaryDynObject = null;
 
         // Tag dynamics are created on demand for every selected object, even without
         // createIfNotExists, so all objects share one configurator.
-        if (taggg)
+        if (isPropertyTag)
         {
           if (0 == dynamicObjectArray.Count)
           {
-            tempDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(primarySelectedObject, t.FullName, properties[0] as string) as DynamicObject;
+            primaryDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(primarySelectedObject, t.FullName, properties[0] as string) as DynamicObject;
           }
           else
           {
-            tempDynObject = dynamicObjectArray[0] as DynamicObject;
+            primaryDynObject = dynamicObjectArray[0] as DynamicObject;
           }
           for (int i = 0; i < selObjects.Count; i++)
           {
-            tempHmiObject = GetHmiObjectFromObject(selObjects[i]);
-            if (tempHmiObject == null)
+            otherHmiObject = GetHmiObjectFromObject(selObjects[i]);
+            if (otherHmiObject == null)
             {
               return new ArrayList();
             }
-            forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(tempHmiObject, t.FullName, properties);
-            dynamicObjectArray = GenerateDynamicObjectArray1(forwardList, true, CategoryType.NativeDynamic);
-            DynamicObject tempDyn2Object;
+            forwardList = dynamicManager.GetHmiObjectsForParentTypeAndProperties(otherHmiObject, t.FullName, properties);
+            dynamicObjectArray = GenerateDynamicObjectArray(forwardList, true, CategoryType.NativeDynamic);
+            DynamicObject otherDynObject;
             if (0 == dynamicObjectArray.Count)
             {
-              tempDyn2Object = ((IDynamicSnapIn)this).CreateNewDynamic(selObjects[i], t.FullName, properties[0] as string) as DynamicObject;
+              otherDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(selObjects[i], t.FullName, properties[0] as string) as DynamicObject;
             }
             else
             {
-              tempDyn2Object = dynamicObjectArray[0] as DynamicObject;
+              otherDynObject = dynamicObjectArray[0] as DynamicObject;
             }
-            tempDynObject.AddAnimationViewElement(tempDyn2Object.CompleteAnimationView);
+            primaryDynObject.AddAnimationViewElement(otherDynObject.CompleteAnimationView);
           }
           dynamicObjectArray.Clear();
-          dynamicObjectArray.Add(tempDynObject);
+          dynamicObjectArray.Add(primaryDynObject);
           return dynamicObjectArray;
         }
         else if ("Siemens.Welrator.Hmi.Utah.Dynamics.EventScript" == t.FullName)
@@ -2258,12 +2258,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           }
           for (int i = 0; i < selObjects.Count; i++)
           {
-            tempHmiObject = GetHmiObjectFromObject(selObjects[i]);
-            if (null == tempHmiObject)
+            otherHmiObject = GetHmiObjectFromObject(selObjects[i]);
+            if (null == otherHmiObject)
             {
               return new ArrayList();
             }
-            if ((null != tempHmiObject) && (true == IsAnimationAlreadyUsedAsBool(tempHmiObject, t.FullName, properties[0] as string)))
+            if ((null != otherHmiObject) && (true == IsAnimationAlreadyUsedAsBool(otherHmiObject, t.FullName, properties[0] as string)))
             {
               return new ArrayList();
             }
@@ -2272,14 +2272,14 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
           {
             return new ArrayList();
           }
-          tempDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(primarySelectedObject, t.FullName, properties[0] as string) as DynamicObject;
+          primaryDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(primarySelectedObject, t.FullName, properties[0] as string) as DynamicObject;
           for (int i = 0; i < selObjects.Count; i++)
           {
-            DynamicObject tmpDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(selObjects[i], t.FullName, properties[0] as string) as DynamicObject;
-            tempDynObject.AddAnimationViewElement(tmpDynObject.CompleteAnimationView);
+            DynamicObject otherDynObject = ((IDynamicSnapIn)this).CreateNewDynamic(selObjects[i], t.FullName, properties[0] as string) as DynamicObject;
+            primaryDynObject.AddAnimationViewElement(otherDynObject.CompleteAnimationView);
           }
-          dynamicObjectArray.Add(tempDynObject);
-          tempDynObject.CompleteAnimationView.allAnimationViewElementsForTest = tempDynObject.AllAnimationViewElements;
+          dynamicObjectArray.Add(primaryDynObject);
+          primaryDynObject.CompleteAnimationView.allAnimationViewElementsForTest = primaryDynObject.AllAnimationViewElements;
           return dynamicObjectArray;
         }
       }
@@ -2338,10 +2338,10 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       AnimationView av = (AnimationView)((IDynamicSnapIn)this).CreateNewDynamic(this.GetHmiObjectFromObject(selectedObject), dynamicName, propertyName);
       av.DynamicName = propertyName;
 
-      ArrayList l = this.AnimationRepertory.AnimationDescriptions;
+      ArrayList animationDescriptions = this.AnimationRepertory.AnimationDescriptions;
       AnimationDescription animDesc = null;
       bool gotIt = false;
-      foreach (AnimationDescription animDescLoc in l)
+      foreach (AnimationDescription animDescLoc in animationDescriptions)
       {
         if (animDescLoc.FullAnimationName == "Siemens.Welrator.Hmi.Utah.Dynamics.EventScript")
         {
@@ -2490,33 +2490,33 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       if (null != ho)
       {
-        HmiDynamic hmidy = ho.BaseHmiObject as HmiDynamic;
+        HmiDynamic hmiDynamic = ho.BaseHmiObject as HmiDynamic;
 
-        IPropertyTable hmiDynProp = hmidy;
-        hmidy.Valid = true;
+        IPropertyTable hmiDynProp = hmiDynamic;
+        hmiDynamic.Valid = true;
         string[] properties = new string[1];
         properties[0] = property;
-        hmidy.ParentProperties = properties;
+        hmiDynamic.ParentProperties = properties;
 
-        IManagerHost mh = hmidy.Context.GetService(typeof(IManagerHost)) as IManagerHost;
-        IFunctionList funclist = (IFunctionList)mh[TypeResolver.FunctionList].CreateHmiObject(hmidy.Handle, string.Empty);
+        IManagerHost mh = hmiDynamic.Context.GetService(typeof(IManagerHost)) as IManagerHost;
+        IFunctionList funclist = (IFunctionList)mh[TypeResolver.FunctionList].CreateHmiObject(hmiDynamic.Handle, string.Empty);
 
         hmiDynProp["HmiFunctionList"] = (funclist as IHmiObject).Handle;
 
-        IHmiObjects hmoFE = mh[TypeResolver.FunctionListEntry];
-        Hashtable parFE = new Hashtable();
-        ISystemFunctionManager sfmgr = mh[TypeResolver.SystemFunction] as ISystemFunctionManager;
-        parFE.Add("Function", sfmgr.GetOrCreateHmiObject(function).Handle);
+        IHmiObjects functionListEntryManager = mh[TypeResolver.FunctionListEntry];
+        Hashtable entryProperties = new Hashtable();
+        ISystemFunctionManager systemFunctionManager = mh[TypeResolver.SystemFunction] as ISystemFunctionManager;
+        entryProperties.Add("Function", systemFunctionManager.GetOrCreateHmiObject(function).Handle);
 
-        parFE.Add("Position", 0);
-        IFunctionListEntry funclistentr = hmoFE.CreateHmiObject(((IHmiObject)funclist).Handle, string.Empty, parFE) as IFunctionListEntry;
+        entryProperties.Add("Position", 0);
+        IFunctionListEntry functionListEntry = functionListEntryManager.CreateHmiObject(((IHmiObject)funclist).Handle, string.Empty, entryProperties) as IFunctionListEntry;
 
-        IHmiObjects hmoPI = mh[TypeResolver.ParameterInstance];
-        Hashtable parPI = new Hashtable();
-        parPI.Add("HmiObjectValue", parameterHandle);
-        parPI.Add("NativeValue", null);
-        parPI.Add("Position", 0);
-        hmoPI.CreateHmiObject(((IHmiObject)funclistentr).Handle, "", parPI);
+        IHmiObjects parameterInstanceManager = mh[TypeResolver.ParameterInstance];
+        Hashtable parameterProperties = new Hashtable();
+        parameterProperties.Add("HmiObjectValue", parameterHandle);
+        parameterProperties.Add("NativeValue", null);
+        parameterProperties.Add("Position", 0);
+        parameterInstanceManager.CreateHmiObject(((IHmiObject)functionListEntry).Handle, "", parameterProperties);
         iDynamicChangedService.FireDynamicEventListChanged((int)DynamicEvent.FunctionListChanged, hmiObjectHandle);
         return true;
       }
@@ -2540,28 +2540,28 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       for (int i = 0; i < number; i++)
       {
         IHmiObject ho = forwardList[i] as IHmiObject;
-        HmiDynamic pod = null;
+        HmiDynamic hmiDynamic = null;
         if (ho != null)
         {
-          pod = ho.BaseHmiObject as HmiDynamic;
+          hmiDynamic = ho.BaseHmiObject as HmiDynamic;
         }
-        if (null != pod)
+        if (null != hmiDynamic)
         {
-          HmiObjectHandle hmiFuncList = (HmiObjectHandle)((IPropertyTable)pod)["HmiFunctionList"];
+          HmiObjectHandle hmiFuncList = (HmiObjectHandle)((IPropertyTable)hmiDynamic)["HmiFunctionList"];
 
-          IManagerHost mh = pod.Context.GetService(typeof(IManagerHost)) as IManagerHost;
-          IHmiObjects hmoF = mh[UtahTypeResolver.Resolve(".Scripting.HmiFunctionList")];
-          IHmiObject tmpFunList = (IHmiObject)hmoF.GetHmiObject(hmiFuncList.Id);
-          IList fe = (tmpFunList as IFunctionList).FunctionListEntryObjects();
+          IManagerHost mh = hmiDynamic.Context.GetService(typeof(IManagerHost)) as IManagerHost;
+          IHmiObjects functionListManager = mh[UtahTypeResolver.Resolve(".Scripting.HmiFunctionList")];
+          IHmiObject functionListObject = functionListManager.GetHmiObject(hmiFuncList.Id);
+          IList entries = (functionListObject as IFunctionList).FunctionListEntryObjects();
 
-          if (1 == fe.Count)
+          if (1 == entries.Count)
           {
-            IFunctionListEntry fel = fe[0] as IFunctionListEntry;
-            if (fel.Function.Id != function)
+            IFunctionListEntry entry = entries[0] as IFunctionListEntry;
+            if (entry.Function.Id != function)
             {
               return false;
             }
-            IList paramList = fel.ParameterInstances2;
+            IList paramList = entry.ParameterInstances2;
             if (1 == paramList.Count)
             {
               IParameterInstance pi = (IParameterInstance)paramList[0];
@@ -2584,31 +2584,31 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       Guid callButtonKeyDownFunction = new Guid("EE5B8808-8ED1-4E16-885B-61BD1A07F157");
       Guid callButtonKeyUpFunction = new Guid("F101FD67-A5C7-4288-94FD-D77A9C4C8ED1");
 
-      IHmiObject FK = this.GetHmiObjectFromObject(functionKey);
-      this.LoadDynamicManager(FK);
+      IHmiObject functionKeyObject = this.GetHmiObjectFromObject(functionKey);
+      this.LoadDynamicManager(functionKeyObject);
 
       // When both key events already call the expected function with this button as their single
       // parameter, nothing is deleted or recreated, so the existing configuration stays untouched.
       if ((null != button) &&
-          (false != IsFunctionProjected(FK.Handle, button.Handle,
-          downStr, callButtonKeyDownFunction)) && (false != IsFunctionProjected(FK.Handle, button.Handle, upStr, callButtonKeyUpFunction)))
+          (false != IsFunctionProjected(functionKeyObject.Handle, button.Handle,
+          downStr, callButtonKeyDownFunction)) && (false != IsFunctionProjected(functionKeyObject.Handle, button.Handle, upStr, callButtonKeyUpFunction)))
       {
         return true;
       }
 
       // Both event dynamics are removed before anything new is created, so a key never ends up
       // with two EventScript dynamics for the same event.
-      this.DeleteEvent(FK.Handle, downStr);
-      this.DeleteEvent(FK.Handle, upStr);
+      this.DeleteEvent(functionKeyObject.Handle, downStr);
+      this.DeleteEvent(functionKeyObject.Handle, upStr);
       // A null button only clears the assignment. The trigger-table event tells listeners that the
       // key lost its actions.
       if (null == button)
       {
-        iDynamicChangedService.FireDynamicEventListChanged((int)DynamicEvent.TriggerTablechanged, FK.Handle);
+        iDynamicChangedService.FireDynamicEventListChanged((int)DynamicEvent.TriggerTablechanged, functionKeyObject.Handle);
         return true;
       }
-      this.CreateDynamicWithFunctionList(FK.Handle, button.Handle, downStr, callButtonKeyDownFunction);
-      this.CreateDynamicWithFunctionList(FK.Handle, button.Handle, upStr, callButtonKeyUpFunction);
+      this.CreateDynamicWithFunctionList(functionKeyObject.Handle, button.Handle, downStr, callButtonKeyDownFunction);
+      this.CreateDynamicWithFunctionList(functionKeyObject.Handle, button.Handle, upStr, callButtonKeyUpFunction);
       return true;
     }
 
@@ -2618,12 +2618,12 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
 
       // The screen-change system function's Activates list decides which object types and events
       // may carry it.
-      Guid callButtonKeyDownFunction = new Guid("BEC8F1E5-2AB1-45F6-AD91-1D37C469EB91");
+      Guid screenChangeFunction = new Guid("BEC8F1E5-2AB1-45F6-AD91-1D37C469EB91");
       ISystemFunctionManager sysMgr = ManagerHost[TypeResolver.SystemFunction] as ISystemFunctionManager;
       ISystemFunction sysFunc = null;
       if (sysMgr != null)
       {
-        sysFunc = sysMgr.GetOrCreateHmiObject(callButtonKeyDownFunction) as ISystemFunction;
+        sysFunc = sysMgr.GetOrCreateHmiObject(screenChangeFunction) as ISystemFunction;
       }
       if (sysFunc != null &&
           scriptEventGroupString != null && scriptEventGroupString.Length > 0 &&
@@ -2699,10 +2699,10 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
     bool IDynamicSnapIn.IsEventFunctionListEmpty(IHmiObject selectedObject)
     {
       bool retValue = true;
-      ArrayList daObj = ((IDynamicSnapIn)this).GetDynamicObjects(selectedObject, CategoryType.Event);
-      for (int i = 0; i < daObj.Count; i++)
+      ArrayList eventDynamics = ((IDynamicSnapIn)this).GetDynamicObjects(selectedObject, CategoryType.Event);
+      for (int i = 0; i < eventDynamics.Count; i++)
       {
-        if ((((IDynamicObject)daObj[i]).AnimationViewElement as EventScript).GetNrOfFunctionListEntries() > 0)
+        if ((((IDynamicObject)eventDynamics[i]).AnimationViewElement as EventScript).GetNrOfFunctionListEntries() > 0)
         {
           retValue = false;
         }

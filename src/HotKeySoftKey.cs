@@ -230,13 +230,13 @@ namespace Siemens.Welrator.Hmi.Utah.Dynamics
       // before it calls this method.
       ArrayList search = new() { this.searchEventName };
 
-      IList sup = ((IDynamicManager)this.dynamicManager).GetHmiObjectsForParentTypeAndProperties(refObject.BaseHmiObject, objectClassFullName, search);
+      IList dynamics = ((IDynamicManager)this.dynamicManager).GetHmiObjectsForParentTypeAndProperties(refObject.BaseHmiObject, objectClassFullName, search);
       IHmiObject result = null;
       // This returns the first entry that is an IHmiObject and skips entries of other types. It
       // returns null when the list has none.
-      for (int i = 0; i < sup.Count; i++)
+      for (int i = 0; i < dynamics.Count; i++)
       {
-        result = sup[i] as IHmiObject;
+        result = dynamics[i] as IHmiObject;
         if (null != result)
           break;
       }
